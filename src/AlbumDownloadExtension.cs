@@ -31,6 +31,8 @@ namespace LansaLix.Extension.AlbumDownloader
             handlers.Add(new AlbumDownloadHandler("khosachnoi.com", @"(?:[Kk][Hh][Oo][Ss][Aa][Cc][Hh][Nn][Oo][Ii]\.[Cc][Oo][Mm])", typeof(SachNoiDownloader)));
             handlers.Add(new AlbumDownloadHandler("You Tube", @"(?:[Yy][Oo][Uu][Tt][Uu][Bb][Ee]\.[Cc][Oo][Mm]/watch\?v=)(\w[\w|-]*)", typeof(YouTubeDownloader)));
             handlers.Add(new AlbumDownloadHandler("htv3tv.com", @"(?:[Hh][Tt][Vv][3][Tt][Vv]\.[Cc][Oo][Mm]/)(\w[\w|-]*)", typeof(Htv3TVDownloader)));
+            handlers.Add(new AlbumDownloadHandler(NhacSoDownloader.SiteName, NhacSoDownloader.UrlPattern, typeof(NhacSoDownloader)));
+            handlers.Add(new AlbumDownloadHandler(WoimDownloader.SiteName, WoimDownloader.UrlPattern, typeof(WoimDownloader)));
         }
         #region IExtension Members
 

@@ -64,6 +64,13 @@ namespace AlbumDownloader.Tests
         [InlineData("http://htv3tv.com/show/tay-du-ky.html", "Tây du ký",
             "1 - Tập 1 - |http://media.htv3tv.com/tay-du-ky-1.mp4",
             "2 - Tập 2 - |http://media.htv3tv.com/tay-du-ky-2.mp4")]
+        [InlineData("http://nhacso.net/nghe-album/tinh-khuc-vu-thanh-an.X1ZYbw==.html", "Tình khúc Vũ Thành An",
+            "1 - Bài không tên số 1|http://st01.nhacso.net/bai-khong-ten-1.mp3",
+            "2 - Đời đá vàng|http://st01.nhacso.net/doi-da-vang.mp3")]
+        // The second track's gate reply has no link, so it is left out.
+        [InlineData("http://woim.net/album/3810/nhac-khong-loi.html", "Nhạc không lời",
+            "Hạ trắng|http://s1.woim.net/ha-trang.mp3",
+            "Mưa hồng|http://s1.woim.net/mua-hong.mp3")]
         public void EachSiteListsItsSampleAlbum(string url, string albumName, params string[] tracks)
         {
             var album = List(url);

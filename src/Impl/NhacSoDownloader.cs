@@ -1,6 +1,7 @@
 using Newtonsoft.Json;
 using System.Text.RegularExpressions;
 using LansaLix.Core;
+using LansaLix.Core.UI;
 using LansaLix.Extension.AlbumDownloader.Entities;
 
 namespace LansaLix.Extension.AlbumDownloader.Impl
@@ -49,6 +50,7 @@ namespace LansaLix.Extension.AlbumDownloader.Impl
 
             dynamic dataObject = JsonConvert.DeserializeObject(GetPageData(ResourceLocation.FromURL(urlToGetInfo)));
             album.Name = System.Net.WebUtility.HtmlDecode(dataObject.object_name.ToString());
+            AppManager.Instance.SetState(album);
             dynamic songs = dataObject.songs;
             // An empty songs array yields an album with a name and no songs.
             if (songs.Count > 0)
@@ -60,7 +62,9 @@ namespace LansaLix.Extension.AlbumDownloader.Impl
                     string objectLink = songs[songIndex].link_mp3;
                     var nameSong = System.Net.WebUtility.HtmlDecode(songs[songIndex].name.ToString());
                     // Prefixes the 1-based position, e.g. "3 - Title".
-                    album.Songs.Add(new Song { Name = index + " - " + nameSong, Url = objectLink });
+                    var song = new Song { Name = index + " - " + nameSong, Url = objectLink };
+                    AppManager.Instance.SetState(song);
+                    album.Songs.Add(song);
                     index += 1;
                     songIndex += 1;
                 }

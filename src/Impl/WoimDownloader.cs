@@ -30,11 +30,11 @@ namespace LansaLix.Extension.AlbumDownloader.Impl
                 albumName = title.InnerText;
             }
             album.Name = albumName;
+            AppManager.Instance.SetState(album);
             var songs = doc.DocumentNode.SelectNodes("//*[@class='link_song_album']");
             if (songs != null)
             {
                 string songTitle = string.Empty;
-                string songUrl = string.Empty;
                 string songRawUrl = string.Empty;
                 string sid = string.Empty;
                 string stt = string.Empty;
@@ -43,19 +43,19 @@ namespace LansaLix.Extension.AlbumDownloader.Impl
                 foreach (var node in songs)
                 {
                     songTitle = node.InnerText.Trim();
+                    string songUrl = string.Empty;
                     sid = node.Attributes["sid"].Value;
                     stt = node.Attributes["stt"].Value;
 
-                    // The gate reply is only checked for a "&code=" link; if it is missing,
-                    // songUrl keeps the value from the previous track.
+                    // The gate reply names the track's playlist in a "&code=" link; a track
+                    // without one gets no link and is left out.
                     var gateResult = TextUtil.XmlHttpRequest(rl.URL + "?sid=" + sid + "&stt=" + stt + "&status=pre_song");
                     var regGetRealUrl = new Regex("&code=\\s*(?<link>[^<]+)\\s*>", RegexOptions.Compiled);
                     if (regGetRealUrl.IsMatch(gateResult))
                     {
                         string tmpOldUrl = regGetRealUrl.Match(gateResult).Groups["link"].Value.TrimEnd('\"');
-                        // The same playlist is fetched again for every track, so each track takes
-                        // the first location in it.
-                        string xmlData = GetPageData(rl);
+                        // The track takes the first location in its playlist.
+                        string xmlData = GetPageData(ResourceLocation.FromURL(tmpOldUrl));
                         var xmlDoc = new XmlDocument();
                         xmlDoc.LoadXml(xmlData);
                         XmlNodeList nodes = xmlDoc.SelectNodes("//playlist/track");
@@ -73,12 +73,13 @@ namespace LansaLix.Extension.AlbumDownloader.Impl
                         }
                     }
 
-                    // Songs here are added without a track number and without a state update.
+                    // Songs here are added without a track number.
                     if (!string.IsNullOrEmpty(songTitle) && !string.IsNullOrEmpty(songUrl))
                     {
                         var song = new Song();
                         song.Name = songTitle;
                         song.Url = songUrl;
+                        AppManager.Instance.SetState(song);
                         album.Songs.Add(song);
                     }
                 }
