@@ -739,6 +739,8 @@ namespace LansaLix.Extension.AlbumDownloader.UI
             {
                 components.Dispose();
             }
+            // A closed dialog must not take the next dialog's states.
+            AppManager.Instance.StateChanged -= new System.EventHandler(this.Instance_StateChanged);
             base.Dispose(disposing);
         }
 
@@ -800,7 +802,7 @@ namespace LansaLix.Extension.AlbumDownloader.UI
             // 
             // btnSendIDM
             // 
-            this.btnSendIDM.Location = new System.Drawing.Point(246, 471);
+            this.btnSendIDM.Location = new System.Drawing.Point(246, 499);
             this.btnSendIDM.Name = "btnSendIDM";
             this.btnSendIDM.Size = new System.Drawing.Size(75, 23);
             this.btnSendIDM.TabIndex = 5;
