@@ -24,6 +24,7 @@ namespace AlbumDownloader.Tests
             Assert.StartsWith("Album Downloader - Phiên bản: ", host.Window.Text);
             var menus = host.Window.MainMenuStrip.Items.Cast<ToolStripItem>().Select(i => i.Text);
             Assert.Equal(new[] { Res_Vi.Menu_File, Res_Vi.Menu_Tool, Res_Vi.Menu_Help }, menus);
+            Assert.Equal(new[] { Res_Vi.New_Download, "", Res_Vi.Menu_Exit }, host.Window.FileTooStripMenuItem.DropDownItems.Cast<ToolStripItem>().Select(i => i.Text));
             var tools = host.Window.MainToolStrip.Items.Cast<ToolStripItem>().Where(i => !(i is ToolStripSeparator)).Select(i => i.Text);
             Assert.Equal(new[] { Res_Vi.New_Download, Res_Vi.Start, Res_Vi.Pause, Res_Vi.PauseAll, Res_Vi.Remove, Res_Vi.RemoveAll, Res_Vi.MoveUp, Res_Vi.MoveDown }, tools);
 

@@ -10,7 +10,7 @@ namespace LansaLix.Extension.AlbumDownloader.Impl
 {
     /// <summary>
     /// For each track link on the page, calls the site gate with the track's sid and stt, then
-    /// takes the song link from the page's XML playlist.
+    /// takes the song link from the XML playlist that the gate reply names.
     /// </summary>
     public class WoimDownloader : BaseAlbumDownloader
     {
