@@ -233,7 +233,6 @@ namespace LansaLix.Extension.DownloadManager.UI
         {
             ContextMenuStrip = new ContextMenuStrip();
             ContextMenuStrip.Items.Add(newDownloadToolStripMenuItem);
-            BackColor = SystemColors.Window;
         }
 
         // The host reads the list's saved columns here; the stand-in's list has none.
