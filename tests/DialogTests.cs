@@ -106,8 +106,6 @@ namespace AlbumDownloader.Tests
                 var ok = Control<Button>("btnOK");
                 Assert.Equal(Res_Vi.Pause, ok.Text);
                 Assert.False(Control<LansaLix.Core.UI.Location>("locationMain").Enabled);
-                // The signal a failed read sends lets the button be pressed while the reader waits.
-                AppManager.Instance.SetState(new Song { Url = "ENABLE_CONTROL_NEW_FORM" });
 
                 ok.PerformClick();
 

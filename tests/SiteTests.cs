@@ -62,8 +62,8 @@ namespace AlbumDownloader.Tests
         [InlineData("http://www.youtube.com/watch?v=hn9mt", "Hà Nội mùa thu",
             "Hà Nội mùa thu|http://r1.googlevideo.com/videoplayback?id=hn720&mime=video%2Fmp4")]
         [InlineData("http://htv3tv.com/show/tay-du-ky.html", "Tây du ký",
-            "1 - Tập 1 - |http://media.htv3tv.com/tay-du-ky-1.mp4",
-            "2 - Tập 2 - |http://media.htv3tv.com/tay-du-ky-2.mp4")]
+            "Tập 1|http://media.htv3tv.com/tay-du-ky-1.mp4",
+            "Tập 2|http://media.htv3tv.com/tay-du-ky-2.mp4")]
         [InlineData("http://nhacso.net/nghe-album/tinh-khuc-vu-thanh-an.X1ZYbw==.html", "Tình khúc Vũ Thành An",
             "1 - Bài không tên số 1|http://st01.nhacso.net/bai-khong-ten-1.mp3",
             "2 - Đời đá vàng|http://st01.nhacso.net/doi-da-vang.mp3")]

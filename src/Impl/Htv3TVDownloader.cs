@@ -28,7 +28,6 @@ namespace LansaLix.Extension.AlbumDownloader.Impl
             var episodes = doc.DocumentNode.SelectNodes("//ul[@class='episodes']/li/a");
             if (episodes != null)
             {
-                int index = 1;
                 foreach (var episode in episodes)
                 {
                     // Episode links may be relative to the show page.
@@ -39,11 +38,10 @@ namespace LansaLix.Extension.AlbumDownloader.Impl
                     if (video != null)
                     {
                         var song = new Song();
-                        song.Name = TextUtil.BuildSongName(index, episode.InnerText, string.Empty);
+                        song.Name = episode.InnerText;
                         song.Url = video.GetAttributeValue("src", string.Empty);
                         AppManager.Instance.SetState(song);
                         album.Songs.Add(song);
-                        index++;
                     }
                 }
             }

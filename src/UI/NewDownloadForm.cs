@@ -374,6 +374,8 @@ namespace LansaLix.Extension.AlbumDownloader.UI
 
             waitControl1.Visible = true;
             DisableEnableControl(false);
+            // OK stays pressable as the pause button while the reader runs.
+            btnOK.Enabled = true;
             readerThread.Start(new object[] { rl, type });
         }
 
