@@ -43,7 +43,8 @@ namespace AlbumDownloader.Tests
             "2 - Ru ta ngậm ngùi - Hồng Nhung|http://stream.nixcdn.com/ru-ta.mp3")]
         [InlineData("http://nhac.vui.vn/tinh-ca-album-a1234p1.html", "Tình ca",
             "1 - Tình ca - Mỹ Tâm|http://static-mp3.nhac.vui.vn/a1/tinh-ca.mp3",
-            "2 - Hà Nội - Tùng Dương|http://static-mp3.nhac.vui.vn/a1/ha-noi.mp3")]
+            "2 - Hà Nội - Tùng Dương|http://static-mp3.nhac.vui.vn/a1/ha-noi.mp3",
+            "3 - Mùa thu - |http://static-mp3.nhac.vui.vn/a1/mua-thu.mp3")]
         [InlineData("http://nhachoatau.info/album/hoa-tau-guitar.html", "Hòa tấu guitar",
             "1 - Đêm đông - Guitar|http://nhachoatau.info/mp3/dem-dong.mp3",
             "2 - Lặng lẽ nơi này - Guitar|http://nhachoatau.info/mp3/lang-le.mp3")]
@@ -58,7 +59,10 @@ namespace AlbumDownloader.Tests
             "Tập 2 |http://5.tv.zdn.vn/2014/hoa-hong-tap-2.mp4")]
         [InlineData("http://khosachnoi.com/sach/dac-nhan-tam.html", "Đắc nhân tâm",
             "Phần 1|http://khosachnoi.com/audio/dac-nhan-tam-1.mp3",
-            "Phần 2|http://khosachnoi.com/audio/dac-nhan-tam-2.mp3")]
+            "Phần 2|http://khosachnoi.com/audio/dac-nhan-tam-2.mp3",
+            "Phụ lục/Bài 1|http://khosachnoi.com/audio/phu-luc-1.mp3",
+            "Phụ lục/Bài 2|http://khosachnoi.com/audio/phu-luc-2.mp3",
+            "Lời kết|http://khosachnoi.com/audio/loi-ket.mp3")]
         [InlineData("http://www.youtube.com/watch?v=hn9mt", "Hà Nội mùa thu",
             "Hà Nội mùa thu|http://r1.googlevideo.com/videoplayback?id=hn720&mime=video%2Fmp4")]
         [InlineData("http://htv3tv.com/show/tay-du-ky.html", "Tây du ký",

@@ -28,6 +28,7 @@ namespace AlbumDownloader.Tests
         [InlineData("http://r1.googlevideo.com/videoplayback?id=1&mime=video%2Fwebm", ".webm")]
         [InlineData("http://r1.googlevideo.com/videoplayback?id=1", ".mp4")]
         [InlineData("http://data.chiasenhac.com/2/m4a/pho.m4a?vgcode=7", ".m4a")]
+        [InlineData("http://data.chiasenhac.com/2/m4a/pho.m4a?st=1&vgcode=7", ".m4a")]
         [InlineData("http://radio.zing.vn/download/song/ZW61", ".mp3")]
         public void TheSavedExtensionFollowsTheLink(string url, string extension)
         {
@@ -40,6 +41,8 @@ namespace AlbumDownloader.Tests
             Assert.Equal("Doi da vang 1", TextUtil.ConvertTVCoDauSangKhongDau("Đời đá vàng: \"1\"?"));
             Assert.Equal("Nhac Trinh\\1 - Diem xua - Khanh Ly.flac", TextUtil.BuildFolder("Nhạc Trịnh", "1 - Diễm xưa", "Khánh Ly", "http://x.vn/diem-xua.flac"));
             Assert.Equal("Nhac Trinh\\1 - Diem xua.mp3", TextUtil.BuildFolder("Nhạc Trịnh", "1 - Diễm xưa", "", "http://x.vn/diem-xua"));
+            // A backslash or an entity in a name from the web makes no folder of its own.
+            Assert.Equal("ACDC\\1 - Back in Black Live.mp3", TextUtil.BuildFolder("AC\\DC", "1 - Back in Black &#47;Live&#47;", "", "http://x.vn/b"));
         }
     }
 }

@@ -13,7 +13,7 @@ namespace LansaLix.Extension.AlbumDownloader.Impl
     public class ChiasenhacDownloader : BaseAlbumDownloader
     {
         public const string SiteName = "Chiasenhac";
-        public const string UrlPattern = @"(?:[Cc][Hh][Ii][Aa][Ss][Ee][Nn][Hh][Aa][Cc]\.[Vn][Nn]/)(\w[\w|-]*)";
+        public const string UrlPattern = @"(?:[Cc][Hh][Ii][Aa][Ss][Ee][Nn][Hh][Aa][Cc]\.[Vv][Nn]/)(\w[\w|-]*)";
         // The labels of the form's quality filter.
         private static readonly string[] Qualities = { "128kbps", "320kbps", "500kbps", "Lossless" };
 

@@ -14,7 +14,7 @@ namespace LansaLix.Extension.AlbumDownloader.Impl
     public class NhacHoaTauDownloader : BaseAlbumDownloader
     {
         public const string SiteName = "nhachoatau.info";
-        public const string UrlPattern = @"(?:[Nn][Hh][Ac][Cc][Hh][Oo][Aa][Tt][Aa][Uu]\.[Ii][Nn][Ff][Oo]/)(\w[\w|-]*)";
+        public const string UrlPattern = @"(?:[Nn][Hh][Aa][Cc][Hh][Oo][Aa][Tt][Aa][Uu]\.[Ii][Nn][Ff][Oo]/)(\w[\w|-]*)";
 
         protected override Album ResolveSongURL(ResourceLocation rl, string pageData)
         {

@@ -18,7 +18,7 @@ namespace LansaLix.Extension.AlbumDownloader.Impl
         /// <summary>
         /// The url pattern.
         /// </summary>
-        public const string UrlPattern = @"(?:[Nn][Hh][Ac][Cc][Ss][Oo]\.[Nn][Ee][Tt]/)(\w[\w|-]*)";
+        public const string UrlPattern = @"(?:[Nn][Hh][Aa][Cc][Ss][Oo]\.[Nn][Ee][Tt]/)(\w[\w|-]*)";
 
         /// <summary>
         /// Builds the album from the site's JSON detail endpoint rather than from pageData. Songs

@@ -18,7 +18,7 @@ namespace LansaLix.Extension.AlbumDownloader.Impl
     public class NhacVuiDownloader : BaseAlbumDownloader
     {
         public const string SiteName = "nhac.vui.vn";
-        public const string UrlPattern = @"(?:[Nn][Hh][Ac][Cc]\.[Vv][Uu][Ii]\.[Vv][Nn]/)(\w[\w|-]*)";
+        public const string UrlPattern = @"(?:[Nn][Hh][Aa][Cc]\.[Vv][Uu][Ii]\.[Vv][Nn]/)(\w[\w|-]*)";
         protected override LansaLix.Extension.AlbumDownloader.Entities.Album ResolveSongURL(ResourceLocation rl, string pageData)
         {
             var album = new LansaLix.Extension.AlbumDownloader.Entities.Album();
@@ -121,7 +121,8 @@ namespace LansaLix.Extension.AlbumDownloader.Impl
                                          var song = new Song();
                                          string artist = string.Empty;
                                          /// Hien thị tên nghệ sĩ 
-                                         artist = songNode2.Split(':')[1];
+                                         // A description without "label: name" gives no artist.
+                                         artist = songNode2.IndexOf(':') != -1 ? songNode2.Split(':')[1] : string.Empty;
                                          var songName1 = TextUtil.BuildSongName(i, songName, artist);
                                          song.Name = songName1;
                                          song.Url = url;

@@ -44,8 +44,9 @@ namespace LansaLix.Extension.AlbumDownloader.Impl
         private List<Song> GetRadio(ResourceLocation rl, string pageData)
         {
             List<Song> songs = new List<Song>();
-            // Matches the feed URL up to any query string, so the fetched feed has no parameters.
-            Regex r = new Regex(@"http://radio.zing.vn/xml/radio/([^?]+)");
+            // Matches the feed URL up to any query string or the quote that ends it, so the fetched
+            // feed has no parameters.
+            Regex r = new Regex(@"http://radio.zing.vn/xml/radio/([^?""]+)");
             if (r.IsMatch(pageData))
             {
                 Match first = r.Match(pageData);
@@ -62,6 +63,7 @@ namespace LansaLix.Extension.AlbumDownloader.Impl
                     // element skips only that item.
                     foreach (XmlNode itemNode in itemNodes)
                     {
+                        WebResponse response = null;
                         try
                         {
                             string url = itemNode["source"].InnerText;
@@ -71,7 +73,7 @@ namespace LansaLix.Extension.AlbumDownloader.Impl
                             HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(url);
                             // The request follows redirects, and the final ResponseUri is stored
                             // as the song link rather than the source URL.
-                            WebResponse response = webRequest.GetResponse();
+                            response = webRequest.GetResponse();
                             string filename = itemNode["title"].InnerText;
                             string realUrl = response.ResponseUri.ToString();
                             string performer = itemNode["performer"].InnerText;
@@ -91,11 +93,15 @@ namespace LansaLix.Extension.AlbumDownloader.Impl
                                 // items leave no gaps.
                                 index++;
                             }
-                            // Closing happens only on the success path; an exception before it
-                            // leaves the response to the catch.
                             response.Close();
                         }
                         catch { }
+                        finally
+                        {
+                            // A failed item's response is closed too.
+                            if (response != null)
+                                response.Close();
+                        }
                     }
                 }
             }

@@ -27,9 +27,9 @@ namespace LansaLix.Extension.AlbumDownloader.Impl
             album.Name = title != null ? title.InnerText : string.Empty;
             AppManager.Instance.SetState(album);
 
-            // The greedy pattern spans from the first "[{" to the last "}]" in the page, so any
-            // later such text joins the match.
-            var reg = new Regex("\\[\\{(.*)\\}\\]");
+            // The lazy pattern spans from the first "[{" to the next "}]", so later such text in
+            // the page stays out of the match.
+            var reg = new Regex("\\[\\{(.*?)\\}\\]");
             var match = reg.Match(pageData);
             if (match.Success)
             {
@@ -47,7 +47,7 @@ namespace LansaLix.Extension.AlbumDownloader.Impl
                             // leaves plain text.
                             doc2.LoadHtml(item["title"].ToString());
                             var songName = doc2.DocumentNode.InnerText;
-                            var songUrl = item["mp3"].ToString();
+                            var songUrl = (string)item["mp3"];
                             var song = new Song();
                             // Only entries whose "mp3" value contains ".mp3" become songs; others
                             // are skipped.

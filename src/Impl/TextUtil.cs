@@ -160,7 +160,7 @@ namespace LansaLix.Extension.AlbumDownloader.Impl
             {
                 try
                 {
-                    String tmpData2 = string.Format(postData);
+                    String tmpData2 = string.Format("{0}", postData);
                     // The body is encoded in code page 1252, so characters outside it are not sent
                     // as written.
                     byte[] bytes = System.Text.Encoding.GetEncoding(1252).GetBytes(postData);
@@ -213,6 +213,10 @@ namespace LansaLix.Extension.AlbumDownloader.Impl
                         }
                     }
                 }
+            }
+            if (res != null)
+            {
+                res.Close();
             }
             return cookies;
         }
@@ -284,9 +288,9 @@ namespace LansaLix.Extension.AlbumDownloader.Impl
             {
                 accented = accented.Replace("\"", "");
                 Regex regex = new Regex("\\p{IsCombiningDiacriticalMarks}");
-                // HTML entities are decoded after the character filter, so a decoded entity can
-                // bring back a removed character.
-                string source = HttpUtility.HtmlDecode(Regex.Replace(accented, "[\\/:*?\"<>|]", "").Normalize(NormalizationForm.FormD));
+                // HTML entities are decoded before the character filter, backslash included, so no
+                // decoded entity brings back a removed character.
+                string source = Regex.Replace(HttpUtility.HtmlDecode(accented), "[\\\\/:*?\"<>|]", "").Normalize(NormalizationForm.FormD);
                 // FormD splits accented letters into base plus combining marks, which the regex
                 // removes; đ and Đ have no decomposition and are mapped by hand.
                 output = regex.Replace(source, string.Empty).Replace('đ', 'd').Replace('Đ', 'D').Replace("   ", " ").Trim();
@@ -350,8 +354,8 @@ namespace LansaLix.Extension.AlbumDownloader.Impl
             }
             else if (url.IndexOf("vgcode") != -1)
             {
-                // Cuts at "?vgcode" before taking the extension, so the query is not part of it.
-                url = url.Substring(0, url.IndexOf("?vgcode"));
+                // Cuts at the query before taking the extension, so the query is not part of it.
+                url = url.Split('?')[0];
                 ext = Path.GetExtension(url);
             }
             else

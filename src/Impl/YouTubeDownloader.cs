@@ -26,9 +26,8 @@ namespace LansaLix.Extension.AlbumDownloader.Impl
             album.Name = name;
             AppManager.Instance.SetState(album);
             IEnumerable<VideoInfo> videoInfos = DownloadUrlResolver.GetDownloadUrls(rl.URL);
-            // Takes the highest resolution of all formats; First throws when no MP4 exists at that
-            // resolution.
-            int resolution = videoInfos.Max(y => y.Resolution);
+            // Takes the highest resolution among the MP4 formats; Max throws when there is no MP4.
+            int resolution = videoInfos.Where(y => y.VideoType == VideoType.Mp4).Max(y => y.Resolution);
             VideoInfo videoInfo = videoInfos.First(info => info.VideoType == VideoType.Mp4 &&
                                                             info.Resolution == resolution);
             Stream fi;

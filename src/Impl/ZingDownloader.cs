@@ -252,13 +252,18 @@ namespace LansaLix.Extension.AlbumDownloader.Impl
             string url = "http://api.mp3.zing.vn/api/mobile/song/getsonginfo?requestdata={%22id%22:%22" + dataid + "%22}";
 
             JObject json = JObject.Parse(GetPageData(ResourceLocation.FromURL(url)));
-            string url320 = json["source"]["320"].ToString();
+            // A missing 320 source reads as null and falls back to the 128 one.
+            string url320 = (string)json["source"]["320"];
             if (string.IsNullOrEmpty(url320))
             {
                 url320 = json["source"]["128"].ToString();
             }
             // Follows redirects and keeps the final address from ResponseUri, not the API link.
-            string songurl = System.Net.WebRequest.Create(url320).GetResponse().ResponseUri.ToString();
+            string songurl;
+            using (var response = System.Net.WebRequest.Create(url320).GetResponse())
+            {
+                songurl = response.ResponseUri.ToString();
+            }
             Song s = new Song()
             {
                 Name = string.IsNullOrEmpty(order) ? json["title"].ToString() : order + " - " + json["title"].ToString(),

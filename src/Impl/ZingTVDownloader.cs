@@ -14,7 +14,7 @@ namespace LansaLix.Extension.AlbumDownloader.Impl
         /// <summary>
         /// Matches the host and captures the first path segment after it.
         /// </summary>
-        public const string UrlPattern = @"(?:[Tt][Vi]\.[Zz][Ii][Nn][Gg]\.[Vv][Nn]/)(\w[\w|-]*)";
+        public const string UrlPattern = @"(?:[Tt][Vv]\.[Zz][Ii][Nn][Gg]\.[Vv][Nn]/)(\w[\w|-]*)";
 
         /// <summary>
         /// Builds the episode list from the suggestion panel of the current video. The album title
@@ -60,6 +60,12 @@ namespace LansaLix.Extension.AlbumDownloader.Impl
 
 
                             Regex getUrl = new Regex(@"http://zingtv-video-(.+?).zadn.vn(.+?)""");
+                            // An episode page without a media link, or one that failed to load, is
+                            // skipped.
+                            if (!getUrl.IsMatch(markup2))
+                            {
+                                continue;
+                            }
                             string videoUrl = string.Format("http://{0}.tv.zdn.vn{1}", getUrl.Match(markup2).Result("$1"), getUrl.Match(markup2).Result("$2"));
                             Song s = new Song();
                             s.Name = title;
