@@ -124,7 +124,8 @@ namespace AlbumDownloader.Tests
         [Fact]
         public void SendIdmRunsIdmForEachCheckedTrackThenOnceToStart()
         {
-            List(ResourceLocation.FromURL("http://nhachoatau.info/album/hoa-tau-guitar.html"));
+            // The book's appendix is a folder of two tracks.
+            List(ResourceLocation.FromURL("http://khosachnoi.com/sach/dac-nhan-tam.html"));
             Control<CheckBox>("chkCheckAll").Checked = true;
             var log = Path.GetTempFileName();
             Environment.SetEnvironmentVariable("IDM_LOG", log);
@@ -139,12 +140,13 @@ namespace AlbumDownloader.Tests
 
                 Settings.Default.IDMPath = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs/idm/idm.sh"));
                 Assert.Equal(new[] { "Đã gửi IDM thành công" }, Ui.ClosingMessageBoxes(send.PerformClick));
-                Assert.True(Ui.WaitFor(() => File.ReadAllLines(log).Length == 3));
+                Assert.True(Ui.WaitFor(() => File.ReadAllLines(log).Length == 6));
                 var lines = File.ReadAllLines(log);
-                var folder = Path.Combine(Settings.Default.DownloadFolder, "Hoa tau guitar").Replace('/', '\\');
-                Assert.EndsWith("/a /n /q /d http://nhachoatau.info/mp3/dem-dong.mp3 /p " + folder + " /f \\1 - Dem dong - Guitar.mp3", lines[0]);
-                Assert.EndsWith("/a /n /q /d http://nhachoatau.info/mp3/lang-le.mp3 /p " + folder + " /f \\2 - Lang le noi nay - Guitar.mp3", lines[1]);
-                Assert.Equal("/s", lines[2]);
+                var folder = Path.Combine(Settings.Default.DownloadFolder, "Dac nhan tam").Replace('/', '\\');
+                Assert.EndsWith("/a /n /q /d http://khosachnoi.com/audio/dac-nhan-tam-1.mp3 /p " + folder + " /f \\Phan 1.mp3", lines[0]);
+                Assert.Contains("/a /n /q /d http://khosachnoi.com/audio/phu-luc-2.mp3 /p " + folder + " /f ", lines[3]);
+                Assert.EndsWith("/a /n /q /d http://khosachnoi.com/audio/loi-ket.mp3 /p " + folder + " /f \\Loi ket.mp3", lines[4]);
+                Assert.Equal("/s", lines[5]);
             }
             finally
             {
@@ -171,6 +173,39 @@ namespace AlbumDownloader.Tests
             Assert.All(Nodes, n => Assert.True(n.Checked));
             all.Checked = false;
             Assert.All(Nodes, n => Assert.False(n.Checked));
+
+            // The filter then takes the next address's tracks alone.
+            List(ResourceLocation.FromURL("http://nhachoatau.info/album/hoa-tau-guitar.html"));
+            type.SelectedItem = "320kbps";
+            Assert.Empty(Nodes);
+            type.SelectedItem = "Tất cả";
+            Assert.Equal(2, Nodes.Length);
+        }
+
+        [Fact]
+        public void ATrackFolderIsListedFilteredAndQueued()
+        {
+            List(ResourceLocation.FromURL("http://khosachnoi.com/sach/dac-nhan-tam.html"));
+            Action listed = () =>
+            {
+                Assert.Equal(new[] { "Phần 1", "Phần 2", "Phụ lục", "Lời kết" }, Nodes.Select(n => n.Text));
+                Assert.Equal(new[] { "Bài 1", "Bài 2" }, Nodes[2].Nodes.Cast<TreeNode>().Select(n => n.Text));
+            };
+            listed();
+            var type = Control<ComboBox>("cmbType");
+            type.SelectedItem = "128kbps";
+            Application.DoEvents();
+            Assert.Empty(Nodes);
+            type.SelectedItem = "Tất cả";
+            Application.DoEvents();
+            listed();
+
+            Control<CheckBox>("chkCheckAll").Checked = true;
+            string output = null;
+            Assert.Empty(Ui.ClosingMessageBoxes(() => output = Ui.Console(() => Control<Button>("btnOK").PerformClick())));
+
+            var queued = output.Split('\n').Where(l => l.StartsWith("Queued: ")).Select(l => l.Substring(8, l.IndexOf(" -> ") - 8));
+            Assert.Equal(new[] { "dac-nhan-tam-1", "dac-nhan-tam-2", "phu-luc-1", "phu-luc-2", "loi-ket" }.Select(f => "http://khosachnoi.com/audio/" + f + ".mp3"), queued);
         }
     }
 }

@@ -100,6 +100,9 @@ namespace LansaLix.Extension.AlbumDownloader.UI
         {
             try
             {
+                // A new address starts a new list of songs for the type filter.
+                songs.Clear();
+                isFirst = true;
                 string url = DownloadLocation.URL;
                 if (LoadZing(url))
                 {
@@ -216,13 +219,14 @@ namespace LansaLix.Extension.AlbumDownloader.UI
         }
         private void AddDownloads(string albumName, System.Windows.Forms.TreeNodeCollection nodes, LansaLix.Core.ResourceLocation[] mirrors)
         {
-            // Only top-level nodes are examined here.
-            for (int i = 0; i < nodes.Count; i++)
+            // Songs inside folder nodes are queued too; a folder node holds no song itself.
+            List<TreeNode> songNodes = SongNodes(nodes);
+            for (int i = 0; i < songNodes.Count; i++)
             {
-                if (nodes[i].Checked)
+                if (songNodes[i].Checked)
                 {
                     LansaLix.Extension.AlbumDownloader.Entities.Song song = new Song();
-                    song = (LansaLix.Extension.AlbumDownloader.Entities.Song)nodes[i].Tag;
+                    song = (LansaLix.Extension.AlbumDownloader.Entities.Song)songNodes[i].Tag;
                     LansaLix.Core.ResourceLocation url = LansaLix.Core.ResourceLocation.FromURL(song.Url);
                     string folderName = albumName;
                     string subName = string.Empty;
@@ -247,6 +251,22 @@ namespace LansaLix.Extension.AlbumDownloader.UI
                         downloader.Start();
                 }
             }
+        }
+
+        /// <summary>
+        /// The song nodes of the tree in tree order, those inside folder nodes included.
+        /// </summary>
+        private static List<TreeNode> SongNodes(TreeNodeCollection nodes)
+        {
+            List<TreeNode> songNodes = new List<TreeNode>();
+            foreach (TreeNode node in nodes)
+            {
+                if (node.Tag is Song)
+                    songNodes.Add(node);
+                else
+                    songNodes.AddRange(SongNodes(node.Nodes));
+            }
+            return songNodes;
         }
 
         private void btnCancel_Click(object sender, System.EventArgs e)
@@ -291,9 +311,9 @@ namespace LansaLix.Extension.AlbumDownloader.UI
                     node = new TreeNode(arrPaths[i]);
                     node.ImageIndex = FileTypeImageList.GetImageIndexFromFolder(false);
                     node.SelectedImageIndex = FileTypeImageList.GetImageIndexFromFolder(true);
-                    // The new folder is attached later, on the UI thread. Its Nodes collection is
-                    // still used at once as the next level.
-                    this.BeginInvoke(new System.Windows.Forms.MethodInvoker(() =>
+                    // The new folder is attached on the UI thread before its Nodes collection is
+                    // used as the next level.
+                    this.Invoke(new System.Windows.Forms.MethodInvoker(() =>
                     {
                         nodes.Add(node);
                     }));
@@ -399,8 +419,8 @@ namespace LansaLix.Extension.AlbumDownloader.UI
             TreeNode parentNd;
             if (item != null)
             {
-                // Songs are recorded only during the first load. When the filter redraws the tree
-                // from this list, isFirst is false, so entries are not added twice.
+                // Songs are recorded until the filter first redraws the tree from this list; isFirst
+                // is then false, so entries are not added twice. A new address records again.
                 if(isFirst==true)
                 {
                     songs.Add(item);
@@ -429,8 +449,9 @@ namespace LansaLix.Extension.AlbumDownloader.UI
                                 {
                                     if (node != null)
                                     {
-                                        Song song = (Song)node.Tag;
-                                        if (song.Url == item.Url)
+                                        // A folder node holds no song.
+                                        Song song = node.Tag as Song;
+                                        if (song != null && song.Url == item.Url)
                                         {
                                             hasUrl = true;
                                             break;
@@ -528,7 +549,8 @@ namespace LansaLix.Extension.AlbumDownloader.UI
             }
             DisableEnableControl(false);
             string albumName = checkableTreeView1.Tag.ToString();
-            TreeNodeCollection nodes = checkableTreeView1.Nodes;
+            // Songs inside folder nodes are sent too; a folder node holds no song itself.
+            List<TreeNode> nodes = SongNodes(checkableTreeView1.Nodes);
             for (int i = 0; i < nodes.Count; i++)
             {
                 if (nodes[i].Checked)
@@ -557,10 +579,11 @@ namespace LansaLix.Extension.AlbumDownloader.UI
                     process.Start();
                     // Each song is handed over only after the previous call has exited.
                     process.WaitForExit(); // Waits here for the process to exit.
+                    process.Dispose();
                 }
             }
             // This single call runs after all checked songs have been sent.
-            System.Diagnostics.Process.Start(IDMPath, " /s ");
+            System.Diagnostics.Process.Start(IDMPath, " /s ")?.Dispose();
             MessageBox.Show("Đã gửi IDM thành công");
             DisableEnableControl(true);
         }
