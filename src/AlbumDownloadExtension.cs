@@ -71,7 +71,7 @@ namespace LansaLix.Extension.AlbumDownloader
         private void LoadDownloadControl()
         {
             // main form
-            var cext = AppManager.Instance.Application.Extensions.Where(e => e.Name == this.Name).FirstOrDefault() as IExtension;
+            var cext = AppManager.Instance.Application.Extensions.Where(e => e.Name == this.Name).FirstOrDefault();
             // If no loaded extension has this name, the window title is left unchanged.
             if (cext != null)
             {
@@ -116,7 +116,7 @@ namespace LansaLix.Extension.AlbumDownloader
             // A second removal shifts again: toolItems[3] now holds the item originally at 5, and
             // [4] the one originally at 6.
             toolItems.Remove(removeAllItem);
-            var toolStopItem = toolItems[3] as ToolStripItem;
+            var toolStopItem = toolItems[3];
             toolStopItem.DisplayStyle = ToolStripItemDisplayStyle.ImageAndText;
             toolStopItem.Text = Res_Vi.Pause;
             var toolStopAllItem = toolItems[4];

@@ -120,7 +120,7 @@ namespace LansaLix.Extension.AlbumDownloader.Impl
                                      {
                                          var song = new Song();
                                          string artist = string.Empty;
-                                         /// Hien thị tên nghệ sĩ 
+                                         // Hien thị tên nghệ sĩ 
                                          // A description without "label: name" gives no artist.
                                          artist = songNode2.IndexOf(':') != -1 ? songNode2.Split(':')[1] : string.Empty;
                                          var songName1 = TextUtil.BuildSongName(i, songName, artist);

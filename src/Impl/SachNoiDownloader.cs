@@ -34,7 +34,6 @@ namespace LansaLix.Extension.AlbumDownloader.Impl
             if (match.Success)
             {
                 string value = match.Groups[0].Value;
-                var serializer = new JObject();
                 var obj = (JArray)JsonConvert.DeserializeObject(value);
                 if (obj != null)
                 {

@@ -139,28 +139,27 @@ namespace LansaLix.Extension.AlbumDownloader.Impl
         /// <param name="postData">Parameters request.</param>
         public static CookieCollection GetCookies(string urlLogin, string method, string postData)
         {
-            WebRequest request;
+            HttpWebRequest request;
             HttpWebResponse res;
 
-            request = WebRequest.Create(urlLogin);
-            ((HttpWebRequest)request).UserAgent = "Mozilla/5.0 (Windows; U; Windows NT 6.1; en-GB; rv:1.9.1.8) Gecko/20100202 Firefox/3.5.8 GTBDFff GTB7.0";
-            ((HttpWebRequest)request).CookieContainer = new CookieContainer();
+            request = (HttpWebRequest)WebRequest.Create(urlLogin);
+            request.UserAgent = "Mozilla/5.0 (Windows; U; Windows NT 6.1; en-GB; rv:1.9.1.8) Gecko/20100202 Firefox/3.5.8 GTBDFff GTB7.0";
+            request.CookieContainer = new CookieContainer();
             request.Method = method;
-            ((HttpWebRequest)request).Accept = " text/html,application/xhtml+xml,application/xml;q=0.9,*/*;q=0.8, */*";
-            ((HttpWebRequest)request).KeepAlive = true;
-            ((HttpWebRequest)request).ContentType = "application/x-www-form-urlencoded";
+            request.Accept = " text/html,application/xhtml+xml,application/xml;q=0.9,*/*;q=0.8, */*";
+            request.KeepAlive = true;
+            request.ContentType = "application/x-www-form-urlencoded";
 
             // The collection is new and empty here, so the guard below never adds anything and
             // later merging starts from an empty set.
             CookieCollection cookies = new CookieCollection();
             if (cookies != null && cookies.Count > 0)
-                ((HttpWebRequest)request).CookieContainer.Add(cookies);
+                request.CookieContainer.Add(cookies);
 
             if (!string.IsNullOrEmpty(postData))
             {
                 try
                 {
-                    String tmpData2 = string.Format("{0}", postData);
                     // The body is encoded in code page 1252, so characters outside it are not sent
                     // as written.
                     byte[] bytes = System.Text.Encoding.GetEncoding(1252).GetBytes(postData);
@@ -185,7 +184,7 @@ namespace LansaLix.Extension.AlbumDownloader.Impl
             {
                 // Cookies are read back from the request's container for the request URI, which
                 // holds those the response set.
-                res.Cookies = ((HttpWebRequest)request).CookieContainer.GetCookies(request.RequestUri);
+                res.Cookies = request.CookieContainer.GetCookies(request.RequestUri);
                 if (res.Cookies.Count > 0)
                 {
                     if (cookies == null)
@@ -228,18 +227,18 @@ namespace LansaLix.Extension.AlbumDownloader.Impl
         public static string DownloadString(string url, CookieCollection cookies)
         {
             String result = "";
-            WebRequest request;
+            HttpWebRequest request;
 
-            request = WebRequest.Create(url);
-            ((HttpWebRequest)request).UserAgent = "Mozilla/5.0 (Windows; U; Windows NT 6.1; en-GB; rv:1.9.1.8) Gecko/20100202 Firefox/3.5.8 GTBDFff GTB7.0";
-            ((HttpWebRequest)request).CookieContainer = new CookieContainer();
+            request = (HttpWebRequest)WebRequest.Create(url);
+            request.UserAgent = "Mozilla/5.0 (Windows; U; Windows NT 6.1; en-GB; rv:1.9.1.8) Gecko/20100202 Firefox/3.5.8 GTBDFff GTB7.0";
+            request.CookieContainer = new CookieContainer();
             foreach (Cookie c in cookies)
             {
-                ((HttpWebRequest)request).CookieContainer.Add(c);
+                request.CookieContainer.Add(c);
             }
-            ((HttpWebRequest)request).Accept = " text/html,application/xhtml+xml,application/xml;q=0.9,*/*;q=0.8, */*";
-            ((HttpWebRequest)request).KeepAlive = true;
-            ((HttpWebRequest)request).ContentType = "application/x-www-form-urlencoded";
+            request.Accept = " text/html,application/xhtml+xml,application/xml;q=0.9,*/*;q=0.8, */*";
+            request.KeepAlive = true;
+            request.ContentType = "application/x-www-form-urlencoded";
 
             using (Stream data = request.GetResponse().GetResponseStream())
             using (TextReader tr = new StreamReader(data))
@@ -311,8 +310,6 @@ namespace LansaLix.Extension.AlbumDownloader.Impl
         public static string BuildFolder(string albumName, string songTitle, string singer, string songUrl)
         {
             string localfolder = string.Empty;
-
-            localfolder = string.Empty;
             albumName = TextUtil.ConvertTVCoDauSangKhongDau(albumName);
             songTitle = TextUtil.ConvertTVCoDauSangKhongDau(songTitle);
             singer = TextUtil.ConvertTVCoDauSangKhongDau(singer);
@@ -323,13 +320,11 @@ namespace LansaLix.Extension.AlbumDownloader.Impl
             }
             localfolder = TextUtil.GetUrlExtension(songUrl);
 
-            return string.Format("{0}\\{1}{2}{3}", new object[]
-			{
+            return string.Format("{0}\\{1}{2}{3}",
 				albumName.Replace("\"", ""),
 				songTitle,
 				text,
-				localfolder
-			});
+				localfolder);
         }
 
         /// <summary>

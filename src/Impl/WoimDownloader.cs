@@ -23,7 +23,6 @@ namespace LansaLix.Extension.AlbumDownloader.Impl
             var doc = new HtmlDocument();
             doc.LoadHtml(pageData);
             string albumName = string.Empty;
-            string songName = string.Empty;
             var title = doc.DocumentNode.SelectSingleNode("//*[@id='song_detail']/*[@class='navigationCTop']/div[1]/h1/span");
             if (title != null)
             {
@@ -35,10 +34,8 @@ namespace LansaLix.Extension.AlbumDownloader.Impl
             if (songs != null)
             {
                 string songTitle = string.Empty;
-                string songRawUrl = string.Empty;
                 string sid = string.Empty;
                 string stt = string.Empty;
-                string artist = string.Empty;
 
                 foreach (var node in songs)
                 {

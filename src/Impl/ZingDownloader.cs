@@ -65,8 +65,6 @@ namespace LansaLix.Extension.AlbumDownloader.Impl
             // The album goes to the host while its song list is still empty, so the title can
             // appear before the tracks.
             AppManager.Instance.SetState(album);
-            HtmlDocument chartDoc = new HtmlDocument();
-            chartDoc.LoadHtml(pageData);
             if (rl.URL.IndexOf("/album/top100/") != -1)
             {
                 var songs = ListSongsV3(rl.URL);
@@ -175,7 +173,6 @@ namespace LansaLix.Extension.AlbumDownloader.Impl
                                 {
                                     strUrl = "https:" + strUrl + "&filename=" + Guid.NewGuid().ToString() + ".mp3";
                                 }
-                                string url = strUrl;
                                 List<string> singer = new List<string>();
                                 foreach (var at in artists)
                                 {
@@ -186,7 +183,7 @@ namespace LansaLix.Extension.AlbumDownloader.Impl
                                 string songSinger = string.Join(" - ", singer);
                                 string name = TextUtil.BuildSongName(order + 1, songName, songSinger);
                                 song.Name = name;
-                                song.Url = url;
+                                song.Url = strUrl;
                                 AppManager.Instance.SetState(song);
                                 songs.Add(song);
                                 order++;
@@ -228,14 +225,14 @@ namespace LansaLix.Extension.AlbumDownloader.Impl
                 int indexOrder = 1;
                 foreach (HtmlNode item in nodes)
                 {
-                    string dataid = item.Attributes["data-id"].Value.ToString();
+                    string dataid = item.Attributes["data-id"].Value;
                     try
                     {
                         Song song = GetSong(dataid, indexOrder.ToString());
                         songs.Add(song);
                         indexOrder++;
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
 
                     }

@@ -101,7 +101,7 @@ namespace LansaLix.Extension.AlbumDownloader.Impl
                     }
                 }
             }
-            return s == null ? "" : s.ToString();
+            return s == null ? "" : s;
         }
     }
 }

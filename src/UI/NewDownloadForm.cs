@@ -225,8 +225,7 @@ namespace LansaLix.Extension.AlbumDownloader.UI
             {
                 if (songNodes[i].Checked)
                 {
-                    LansaLix.Extension.AlbumDownloader.Entities.Song song = new Song();
-                    song = (LansaLix.Extension.AlbumDownloader.Entities.Song)songNodes[i].Tag;
+                    Song song = (Song)songNodes[i].Tag;
                     LansaLix.Core.ResourceLocation url = LansaLix.Core.ResourceLocation.FromURL(song.Url);
                     string folderName = albumName;
                     string subName = string.Empty;
@@ -381,7 +380,7 @@ namespace LansaLix.Extension.AlbumDownloader.UI
                 object[] objects = (object[])state;
                 LansaLix.Core.ResourceLocation rl2 = (LansaLix.Core.ResourceLocation)objects[0];
                 BaseAlbumDownloader albumDownloader = (BaseAlbumDownloader)Activator.CreateInstance((Type)objects[1]);
-                albumDownloader.GetSongs(rl);
+                albumDownloader.GetSongs(rl2);
                 // After done
                 this.BeginInvoke(new System.Windows.Forms.MethodInvoker(() =>
                 {
@@ -555,8 +554,7 @@ namespace LansaLix.Extension.AlbumDownloader.UI
             {
                 if (nodes[i].Checked)
                 {
-                    LansaLix.Extension.AlbumDownloader.Entities.Song song = new Song();
-                    song = (LansaLix.Extension.AlbumDownloader.Entities.Song)nodes[i].Tag;
+                    Song song = (Song)nodes[i].Tag;
                     string folderName = albumName;
                     string subName = string.Empty;
                     if (albumName.IndexOf("|") != -1)
