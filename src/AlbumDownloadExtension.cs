@@ -210,8 +210,8 @@ namespace LansaLix.Extension.AlbumDownloader
             this.Name = name;
             this.UrlRegExpr = regExp;
             this.Type = type;
-            var RegexOptions = System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Multiline | System.Text.RegularExpressions.RegexOptions.IgnorePatternWhitespace;
-            reg = new System.Text.RegularExpressions.Regex(UrlRegExpr, RegexOptions);
+            var options = System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Multiline | System.Text.RegularExpressions.RegexOptions.IgnorePatternWhitespace;
+            reg = new System.Text.RegularExpressions.Regex(UrlRegExpr, options);
         }
 
         public string Name { get { return this.name; } set { this.name = value; } }

@@ -39,33 +39,33 @@ namespace LansaLix.Extension.AlbumDownloader.Impl
                 string value = match.Groups[0].Value;
                 // Drops the last character of the match, the statement terminator after the array,
                 // so JArray.Parse sees only the array text.
-                int num = value.Trim().Length - 1;
-                string s = value.Substring(0, num);
+                int length = value.Trim().Length - 1;
+                string s = value.Substring(0, length);
                 var obj = JArray.Parse(s);
-                int num2 = 1;
+                int index = 1;
                 foreach (var item in obj)
                 {
                     // Only the first source of each item is used as the track link.
-                    var jtoken = item["sources"][0]["file"];
-                    var jtoken2 = item["media_title"];
-                    var jtoken3 = item["media_desc"];
+                    var file = item["sources"][0]["file"];
+                    var mediaTitle = item["media_title"];
+                    var mediaDesc = item["media_desc"];
                     var song = new Song();
-                    var songName = TextUtil.BuildSongName(num2, jtoken2.ToString(), jtoken3.ToString());
+                    var songName = TextUtil.BuildSongName(index, mediaTitle.ToString(), mediaDesc.ToString());
                     song.Name = songName;
                     // A link carrying a query with "?v=" is cut at the first '?', so the stored
                     // URL has no query string.
-                    if (jtoken.ToString().IndexOf("?v=") != -1)
+                    if (file.ToString().IndexOf("?v=") != -1)
                     {
-                        song.Url = jtoken.ToString().Split('?')[0];
+                        song.Url = file.ToString().Split('?')[0];
                     }
                     else
                     {
-                        song.Url = jtoken.ToString();
+                        song.Url = file.ToString();
                     }
 
                     AppManager.Instance.SetState(song);
                     album.Songs.Add(song);
-                    num2++;
+                    index++;
                 }
             }
 

@@ -82,21 +82,21 @@ namespace LansaLix.Extension.AlbumDownloader.Impl
                              {
                                  folderURL = matchFolder.Groups[0].Value;
                              }
-                             XmlNodeList even_nodes = xmlDoc.DocumentElement.SelectNodes("/rss/channel/item");
+                             XmlNodeList itemNodes = xmlDoc.DocumentElement.SelectNodes("/rss/channel/item");
                              int i = 1;
-                             foreach (XmlNode evetnNode in even_nodes)
+                             foreach (XmlNode itemNode in itemNodes)
                              {
                                  // An item is skipped when it has no title or its last child
                                  // element is empty.
-                                 if (evetnNode.SelectSingleNode("title") != null && !string.IsNullOrEmpty(evetnNode.LastChild.InnerText))
+                                 if (itemNode.SelectSingleNode("title") != null && !string.IsNullOrEmpty(itemNode.LastChild.InnerText))
                                  {
-                                     string songName = evetnNode.SelectSingleNode("title").InnerText;
-                                     string songNode2 = evetnNode.SelectSingleNode("description").InnerText;
+                                     string songName = itemNode.SelectSingleNode("title").InnerText;
+                                     string description = itemNode.SelectSingleNode("description").InnerText;
                                      string url = string.Empty;
 
                                      // Only the first jwplayer:file element of an item is used as
                                      // the link.
-                                     foreach (XmlNode node in evetnNode.ChildNodes)
+                                     foreach (XmlNode node in itemNode.ChildNodes)
                                      {
                                          if (node.Name == "jwplayer:file")
                                          {
@@ -122,7 +122,7 @@ namespace LansaLix.Extension.AlbumDownloader.Impl
                                          string artist = string.Empty;
                                          // Hien thị tên nghệ sĩ 
                                          // A description without "label: name" gives no artist.
-                                         artist = songNode2.IndexOf(':') != -1 ? songNode2.Split(':')[1] : string.Empty;
+                                         artist = description.IndexOf(':') != -1 ? description.Split(':')[1] : string.Empty;
                                          var songName1 = TextUtil.BuildSongName(i, songName, artist);
                                          song.Name = songName1;
                                          song.Url = url;

@@ -71,28 +71,28 @@ namespace LansaLix.Extension.AlbumDownloader.Impl
 			{
 				Str = Str.ToLower();
 				Seq = Seq.ToLower();
-				int num = Str.IndexOf(Seq);
-				if (num < 0)
+				int start = Str.IndexOf(Seq);
+				if (start < 0)
 				{
 					result = null;
 				}
 				else
 				{
-					num += Seq.Length;
+					start += Seq.Length;
 					// SeqEnd is searched in the lowered text, so it only matches when written in
 					// lower case.
-					int num2 = Str.IndexOf(SeqEnd, num);
+					int end = Str.IndexOf(SeqEnd, start);
 					int length;
-					// An index of 0 cannot occur after num, so "> 0" acts as "found".
-					if (num2 > 0)
+					// An index of 0 cannot occur after start, so "> 0" acts as "found".
+					if (end > 0)
 					{
-						length = num2 - num;
+						length = end - start;
 					}
 					else
 					{
-						length = Str.Length - num;
+						length = Str.Length - start;
 					}
-					result = text.Substring(num, length);
+					result = text.Substring(start, length);
 				}
 			}
 			catch (Exception)
@@ -113,15 +113,15 @@ namespace LansaLix.Extension.AlbumDownloader.Impl
 			{
 				Str = Str.ToLower();
 				Seq = Seq.ToLower();
-				int num = Str.IndexOf(Seq);
-				if (num < 0)
+				int start = Str.IndexOf(Seq);
+				if (start < 0)
 				{
 					result = null;
 				}
 				else
 				{
-					num += Seq.Length;
-					result = text.Substring(num, Str.Length - num);
+					start += Seq.Length;
+					result = text.Substring(start, Str.Length - start);
 				}
 			}
 			catch (Exception)
@@ -309,22 +309,22 @@ namespace LansaLix.Extension.AlbumDownloader.Impl
         /// </summary>
         public static string BuildFolder(string albumName, string songTitle, string singer, string songUrl)
         {
-            string localfolder = string.Empty;
+            string extension = string.Empty;
             albumName = TextUtil.ConvertTVCoDauSangKhongDau(albumName);
             songTitle = TextUtil.ConvertTVCoDauSangKhongDau(songTitle);
             singer = TextUtil.ConvertTVCoDauSangKhongDau(singer);
-            string text = string.Empty;
+            string singerPart = string.Empty;
             if (!string.IsNullOrEmpty(singer))
             {
-                text = " - " + singer;
+                singerPart = " - " + singer;
             }
-            localfolder = TextUtil.GetUrlExtension(songUrl);
+            extension = TextUtil.GetUrlExtension(songUrl);
 
             return string.Format("{0}\\{1}{2}{3}",
 				albumName.Replace("\"", ""),
 				songTitle,
-				text,
-				localfolder);
+				singerPart,
+				extension);
         }
 
         /// <summary>

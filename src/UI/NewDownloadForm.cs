@@ -31,7 +31,7 @@ namespace LansaLix.Extension.AlbumDownloader.UI
         private System.Windows.Forms.Button btnSendIDM;
         private System.Windows.Forms.TabPage tabPage1;
         private System.Windows.Forms.CheckBox chkCheckAll;
-        private System.Windows.Forms.FlowLayoutPanel tableLayoutPanel1;
+        private System.Windows.Forms.FlowLayoutPanel flowLayoutPanel1;
         private LansaLix.Extension.DownloadManager.Controls.CheckableTreeView checkableTreeView1;
         private LansaLix.Core.UI.DownloadFolder folderBrowser1;
         private System.Windows.Forms.CheckBox chkStartNow;
@@ -426,12 +426,12 @@ namespace LansaLix.Extension.AlbumDownloader.UI
                 }
                 string name;
                 parentNd = GetNodeFromPath(item.Name, out name);
-                string extension = string.Empty;
-                extension = TextUtil.GetUrlExtension(item.Url);
+                string fileExtension = string.Empty;
+                fileExtension = TextUtil.GetUrlExtension(item.Url);
                 
                 newNd = new TreeNode(name);
                 newNd.Tag = item;
-                newNd.ImageIndex = FileTypeImageList.GetImageIndexByExtention(extension);
+                newNd.ImageIndex = FileTypeImageList.GetImageIndexByExtention(fileExtension);
                 newNd.SelectedImageIndex = newNd.ImageIndex;
                 if (parentNd == null)
                 {
@@ -568,12 +568,12 @@ namespace LansaLix.Extension.AlbumDownloader.UI
                     string saveOption = TextUtil.BuildFolder(string.Empty, song.Name, subName, song.Url);
                     // set local file
                     string[] strArray = { this.LocalFile, TextUtil.ConvertTVCoDauSangKhongDau(folderName) };
-                    string LocalFile = String.Join(@"\", strArray);
+                    string localFolder = String.Join(@"\", strArray);
                     System.Diagnostics.Process process = new System.Diagnostics.Process();
                     process.StartInfo.FileName = IDMPath;
                     // Every value is wrapped in double quotes, so quotes inside values are
                     // stripped first.
-                    process.StartInfo.Arguments = "\"" + IDMPath + "\" /a /n /q /d \"" + RemoveQuotes(song.Url) + "\" /p \"" + RemoveQuotes(LocalFile.Replace(@"\\\\", @"\")) + "\" /f \"" + RemoveQuotes(saveOption) + "\"";
+                    process.StartInfo.Arguments = "\"" + IDMPath + "\" /a /n /q /d \"" + RemoveQuotes(song.Url) + "\" /p \"" + RemoveQuotes(localFolder.Replace(@"\\\\", @"\")) + "\" /f \"" + RemoveQuotes(saveOption) + "\"";
                     process.Start();
                     // Each song is handed over only after the previous call has exited.
                     process.WaitForExit(); // Waits here for the process to exit.
@@ -643,8 +643,8 @@ namespace LansaLix.Extension.AlbumDownloader.UI
                 string requestUrl = AppManager.Instance.Application.CallBrowserFunction(script);
 
                 Album album = new Album();
-                ZingDownloader xacbDownloader = new ZingDownloader();
-                dynamic result = JsonConvert.DeserializeObject<dynamic>(xacbDownloader.GetPageData(Core.ResourceLocation.FromURL(requestUrl)));
+                ZingDownloader zingDownloader = new ZingDownloader();
+                dynamic result = JsonConvert.DeserializeObject<dynamic>(zingDownloader.GetPageData(Core.ResourceLocation.FromURL(requestUrl)));
                 if (result.data != null)
                 {
                     album.Name = (string)result.data.title;
@@ -662,12 +662,12 @@ namespace LansaLix.Extension.AlbumDownloader.UI
                         script = "getSongUrl('{0}');";
                         script = string.Format(script, x.id);
                         requestUrl = AppManager.Instance.Application.CallBrowserFunction(script);
-                        dynamic infoResult = JsonConvert.DeserializeObject<dynamic>(xacbDownloader.GetPageData(Core.ResourceLocation.FromURL(requestUrl)));
+                        dynamic infoResult = JsonConvert.DeserializeObject<dynamic>(zingDownloader.GetPageData(Core.ResourceLocation.FromURL(requestUrl)));
                         if (infoResult.data != null)
                         {
                             // index grows only for songs whose info returned data, so the numbers
                             // have no gaps.
-                            string saveOption = TextUtil.BuildSongName(index, x.title.ToString(), x.artists_names.Value.ToString());
+                            string songName = TextUtil.BuildSongName(index, x.title.ToString(), x.artists_names.Value.ToString());
                             string songLink = infoResult.data.streaming["default"]["128"].ToString();
                             if (songLink.StartsWith("//"))
                             {
@@ -676,7 +676,7 @@ namespace LansaLix.Extension.AlbumDownloader.UI
 
                             index++;
                             Song song = new Song();
-                            song.Name = saveOption;
+                            song.Name = songName;
                             song.Url = songLink;
                             // Each song is published as soon as it is found, so the tree fills up
                             // during the loop.
@@ -777,7 +777,7 @@ namespace LansaLix.Extension.AlbumDownloader.UI
             this.btnSendIDM = new System.Windows.Forms.Button();
             this.tabPage1 = new System.Windows.Forms.TabPage();
             this.chkCheckAll = new System.Windows.Forms.CheckBox();
-            this.tableLayoutPanel1 = new System.Windows.Forms.FlowLayoutPanel();
+            this.flowLayoutPanel1 = new System.Windows.Forms.FlowLayoutPanel();
             this.checkableTreeView1 = new LansaLix.Extension.DownloadManager.Controls.CheckableTreeView();
             this.folderBrowser1 = new LansaLix.Core.UI.DownloadFolder();
             this.chkStartNow = new System.Windows.Forms.CheckBox();
@@ -786,7 +786,7 @@ namespace LansaLix.Extension.AlbumDownloader.UI
             this.label1 = new System.Windows.Forms.Label();
             this.cmbType = new System.Windows.Forms.ComboBox();
             this.tabPage1.SuspendLayout();
-            this.tableLayoutPanel1.SuspendLayout();
+            this.flowLayoutPanel1.SuspendLayout();
             this.tabControl1.SuspendLayout();
             this.SuspendLayout();
             // 
@@ -838,7 +838,7 @@ namespace LansaLix.Extension.AlbumDownloader.UI
             this.tabPage1.Controls.Add(this.cmbType);
             this.tabPage1.Controls.Add(this.label1);
             this.tabPage1.Controls.Add(this.chkCheckAll);
-            this.tabPage1.Controls.Add(this.tableLayoutPanel1);
+            this.tabPage1.Controls.Add(this.flowLayoutPanel1);
             this.tabPage1.Controls.Add(this.locationMain);
             this.tabPage1.Location = new System.Drawing.Point(4, 22);
             this.tabPage1.Name = "tabPage1";
@@ -859,17 +859,17 @@ namespace LansaLix.Extension.AlbumDownloader.UI
             this.chkCheckAll.UseVisualStyleBackColor = true;
             this.chkCheckAll.CheckedChanged += new System.EventHandler(this.chkCheckAll_CheckedChanged);
             // 
-            // tableLayoutPanel1
+            // flowLayoutPanel1
             // 
-            this.tableLayoutPanel1.Controls.Add(this.checkableTreeView1);
-            this.tableLayoutPanel1.Controls.Add(this.folderBrowser1);
-            this.tableLayoutPanel1.Controls.Add(this.chkStartNow);
-            this.tableLayoutPanel1.FlowDirection = System.Windows.Forms.FlowDirection.TopDown;
-            this.tableLayoutPanel1.Location = new System.Drawing.Point(6, 88);
-            this.tableLayoutPanel1.Margin = new System.Windows.Forms.Padding(0);
-            this.tableLayoutPanel1.Name = "tableLayoutPanel1";
-            this.tableLayoutPanel1.Size = new System.Drawing.Size(455, 338);
-            this.tableLayoutPanel1.TabIndex = 1;
+            this.flowLayoutPanel1.Controls.Add(this.checkableTreeView1);
+            this.flowLayoutPanel1.Controls.Add(this.folderBrowser1);
+            this.flowLayoutPanel1.Controls.Add(this.chkStartNow);
+            this.flowLayoutPanel1.FlowDirection = System.Windows.Forms.FlowDirection.TopDown;
+            this.flowLayoutPanel1.Location = new System.Drawing.Point(6, 88);
+            this.flowLayoutPanel1.Margin = new System.Windows.Forms.Padding(0);
+            this.flowLayoutPanel1.Name = "flowLayoutPanel1";
+            this.flowLayoutPanel1.Size = new System.Drawing.Size(455, 338);
+            this.flowLayoutPanel1.TabIndex = 1;
             // 
             // checkableTreeView1
             // 
@@ -964,7 +964,7 @@ namespace LansaLix.Extension.AlbumDownloader.UI
             this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.NewDownloadForm_FormClosing);
             this.tabPage1.ResumeLayout(false);
             this.tabPage1.PerformLayout();
-            this.tableLayoutPanel1.ResumeLayout(false);
+            this.flowLayoutPanel1.ResumeLayout(false);
             this.tabControl1.ResumeLayout(false);
             this.ResumeLayout(false);
         }
