@@ -20,17 +20,17 @@ namespace LansaLix.Extension.AlbumDownloader
             handlers = new List<AlbumDownloadHandler>();
             // Order matters: the lookup takes the first match and patterns are not anchored, so
             // "chiasenhac.vn/" also contains "nhac.vn/". Chiasenhac must stay ahead of nhac.vn.
-            handlers.Add(new AlbumDownloadHandler("Chiasenhac", @"(?:[Cc][Hh][Ii][Aa][Ss][Ee][Nn][Hh][Aa][Cc]\.[Vv][Nn]/)(\w[\w|-]*)", typeof(ChiasenhacDownloader)));
-            handlers.Add(new AlbumDownloadHandler("nhaccuatui.com", @"(?:[Nn][Hh][Aa][Cc][Cc][Uu][Aa][Tt][Uu][Ii]\.[Cc][Oo][Mm]/)(\w[\w|-]*)", typeof(NhacCuaTuiDownloader)));
-            handlers.Add(new AlbumDownloadHandler("nhac.vui.vn", @"(?:[Nn][Hh][Aa][Cc]\.[Vv][Uu][Ii]\.[Vv][Nn]/)(\w[\w|-]*)", typeof(NhacVuiDownloader)));
-            handlers.Add(new AlbumDownloadHandler("nhachoatau.info", @"(?:[Nn][Hh][Aa][Cc][Hh][Oo][Aa][Tt][Aa][Uu]\.[Ii][Nn][Ff][Oo]/)(\w[\w|-]*)", typeof(NhacHoaTauDownloader)));
-            handlers.Add(new AlbumDownloadHandler("zingmp3.vn", @"(?:[Zz][Ii][Nn][Gg][Mm][Pp][3]\.[Vv][Nn]/)(\w[\w|-]*)", typeof(ZingDownloader)));
-            handlers.Add(new AlbumDownloadHandler("radio.zing.vn", @"(?:[Rr][Aa][Dd][Ii][Oo]\.[Zz][Ii][Nn][Gg]\.[Vv][Nn]/)(\w[\w|-]*)", typeof(RadioZingDownloader)));
-            handlers.Add(new AlbumDownloadHandler("nhac.vn", @"(?:[Nn][Hh][Aa][Cc]\.[Vv][Nn]/)(\w[\w|-]*)", typeof(NhacVNDownloader)));
-            handlers.Add(new AlbumDownloadHandler("tv.zing.vn", @"(?:[Tt][Vv]\.[Zz][Ii][Nn][Gg]\.[Vv][Nn]/)(\w[\w|-]*)", typeof(ZingTVDownloader)));
-            handlers.Add(new AlbumDownloadHandler("khosachnoi.com", @"(?:[Kk][Hh][Oo][Ss][Aa][Cc][Hh][Nn][Oo][Ii]\.[Cc][Oo][Mm])", typeof(SachNoiDownloader)));
-            handlers.Add(new AlbumDownloadHandler("You Tube", @"(?:[Yy][Oo][Uu][Tt][Uu][Bb][Ee]\.[Cc][Oo][Mm]/watch\?v=)(\w[\w|-]*)", typeof(YouTubeDownloader)));
-            handlers.Add(new AlbumDownloadHandler("htv3tv.com", @"(?:[Hh][Tt][Vv][3][Tt][Vv]\.[Cc][Oo][Mm]/)(\w[\w|-]*)", typeof(Htv3TVDownloader)));
+            handlers.Add(new AlbumDownloadHandler(ChiasenhacDownloader.SiteName, ChiasenhacDownloader.UrlPattern, typeof(ChiasenhacDownloader)));
+            handlers.Add(new AlbumDownloadHandler(NhacCuaTuiDownloader.SiteName, NhacCuaTuiDownloader.UrlPattern, typeof(NhacCuaTuiDownloader)));
+            handlers.Add(new AlbumDownloadHandler(NhacVuiDownloader.SiteName, NhacVuiDownloader.UrlPattern, typeof(NhacVuiDownloader)));
+            handlers.Add(new AlbumDownloadHandler(NhacHoaTauDownloader.SiteName, NhacHoaTauDownloader.UrlPattern, typeof(NhacHoaTauDownloader)));
+            handlers.Add(new AlbumDownloadHandler(ZingDownloader.SiteName, ZingDownloader.UrlPattern, typeof(ZingDownloader)));
+            handlers.Add(new AlbumDownloadHandler(RadioZingDownloader.SiteName, RadioZingDownloader.UrlPattern, typeof(RadioZingDownloader)));
+            handlers.Add(new AlbumDownloadHandler(NhacVNDownloader.SiteName, NhacVNDownloader.UrlPattern, typeof(NhacVNDownloader)));
+            handlers.Add(new AlbumDownloadHandler(ZingTVDownloader.SiteName, ZingTVDownloader.UrlPattern, typeof(ZingTVDownloader)));
+            handlers.Add(new AlbumDownloadHandler(SachNoiDownloader.SiteName, SachNoiDownloader.UrlPattern, typeof(SachNoiDownloader)));
+            handlers.Add(new AlbumDownloadHandler(YouTubeDownloader.SiteName, YouTubeDownloader.UrlPattern, typeof(YouTubeDownloader)));
+            handlers.Add(new AlbumDownloadHandler(Htv3TVDownloader.SiteName, Htv3TVDownloader.UrlPattern, typeof(Htv3TVDownloader)));
             handlers.Add(new AlbumDownloadHandler(NhacSoDownloader.SiteName, NhacSoDownloader.UrlPattern, typeof(NhacSoDownloader)));
             handlers.Add(new AlbumDownloadHandler(WoimDownloader.SiteName, WoimDownloader.UrlPattern, typeof(WoimDownloader)));
         }

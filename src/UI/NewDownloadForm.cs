@@ -619,7 +619,7 @@ namespace LansaLix.Extension.AlbumDownloader.UI
         {
             RegexOptions options = RegexOptions.Multiline | RegexOptions.IgnoreCase | RegexOptions.IgnorePatternWhitespace;
             // Matches the host followed by '/' and a word character anywhere in the URL.
-            Regex mainRegex = new Regex(@"(?:[Zz][Ii][Nn][Gg][Mm][Pp][3]\.[Vv][Nn]/)(\w[\w|-]*)", options);
+            Regex mainRegex = new Regex(ZingDownloader.UrlPattern, options);
             if (mainRegex.IsMatch(url))
             {
                 return true;
